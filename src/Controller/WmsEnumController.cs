@@ -1,5 +1,4 @@
 using CMS.Extensions.Abp.AspNetCore.Mvc.Filters;
-using CmsQueryExtensions;
 using CMS.Plugin.WareCmsUtilityApi.Application.Contracts.Dtos;
 using CMS.Plugin.WareCmsUtilityApi.Application.Contracts.Dtos.WmsEnumDto;
 using CMS.Plugin.WareCmsUtilityApi.Application.Contracts.Services;

@@ -93,6 +93,8 @@ namespace CMS.Plugin.WareCmsUtilityApi.ProjectService
                 //异步处理
                 _ = Task.Run(async () =>
                 {
+                    await ProcessAsync().ConfigureAwait(false);
+                    await ExecuteExternalApiAsync().ConfigureAwait(false);
                 });
             }
         }
