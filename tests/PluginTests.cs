@@ -177,6 +177,19 @@ public class PluginTests(PluginFixture fixture) : IClassFixture<PluginFixture>
     }
 
     [Fact]
+    public async Task ProjectService_stops_reporting_after_stop()
+    {
+        var service = Services.GetServices<IProjectService>().OfType<ProjectService.WareCmsUtilityApiProjectService>().Single();
+        var cache = Services.GetRequiredService<IVariableDataCache>();
+        Logs.Entries.Clear();
+        cache.SetValue("WareCmsUtilityApi_Variable1", Guid.NewGuid());
+        await service.StopAsync(Services);
+        cache.SetValue("WareCmsUtilityApi_Variable1", Guid.NewGuid());
+        await service.StartAsync(Services);
+        Assert.Single(Logs.Entries, x => x.Message.Contains("变量值发生变化"));
+    }
+
+    [Fact]
     public void ProjectService_passes_over_an_unwatched_variable()
     {
         Logs.Entries.Clear();
