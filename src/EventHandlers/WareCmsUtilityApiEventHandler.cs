@@ -40,11 +40,11 @@ public class WareCmsUtilityApiEventHandler : IDistributedEventHandler<ProcessFlo
         {
             _logger.LogInformation("SampleEventHandler: Activity=" + eventData.Activity);
 
-            var serialNumber = eventData?.FlowItems[FlowItemCollection.SerialNumber]?.ToString();
-            var processModel = eventData?.FlowItems["ApplicationData"] as ProcessModel;
-            var productModel = eventData?.FlowItems["ProductModel"] as AssociationProductModel;
-            var traceModel = eventData?.FlowItems["TraceModel"] as TraceModel;
-            var orderModel = eventData?.FlowItems["OrderModel"] as OrderModel;
+            var serialNumber = eventData.FlowItems[FlowItemCollection.SerialNumber]?.ToString();
+            var processModel = eventData.FlowItems["ApplicationData"] as ProcessModel;
+            var productModel = eventData.FlowItems["ProductModel"] as AssociationProductModel;
+            var traceModel = eventData.FlowItems["TraceModel"] as TraceModel;
+            var orderModel = eventData.FlowItems["OrderModel"] as OrderModel;
 
             await ProcessAsync().ConfigureAwait(false);
         }

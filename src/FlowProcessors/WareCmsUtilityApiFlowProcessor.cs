@@ -49,7 +49,7 @@ namespace CMS.Plugin.WareCmsUtilityApi.FlowProcessors
 
                 // Only the activity with this exact name does the work. Any other activity in the
                 // flow passes through untouched.
-                if (activity?.Name == "第三方系统合格判断")
+                if (activity.Name == "第三方系统合格判断")
                 {
                     // Each "as" cast gives null when the item holds another type; none of these
                     // values is checked or used yet.

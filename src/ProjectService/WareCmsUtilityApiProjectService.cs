@@ -78,7 +78,7 @@ namespace CMS.Plugin.WareCmsUtilityApi.ProjectService
         {
             // Changes are filtered again by name; a null map, as after construction with no start,
             // lets nothing through.
-            var changeds = e.Changeds.Where(x => this._monitorVariableNames != null && this._monitorVariableNames.ContainsKey(x.Name));
+            var changeds = e.Changeds.Where(x => _monitorVariableNames != null && _monitorVariableNames.ContainsKey(x.Name));
             if (!changeds.Any()) return;
 
             foreach (var changed in changeds)
