@@ -45,8 +45,6 @@ namespace CMS.Plugin.WareCmsUtilityApi
                 //已使用完成
                 objectAccessor.Value = default;
             }
-
-            return;
         }
     }
 }

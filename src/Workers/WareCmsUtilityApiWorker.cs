@@ -56,8 +56,7 @@ namespace CMS.Plugin.WareCmsUtilityApi.Workers
 
             // A product of three ratios: 0.9 * 0.95 * 0.99 gives about 0.846. If any figure is
             // missing or unreadable it counts as 0, so the result is 0.
-            double oee = availability * performance * quality;
-            return oee;
+            return availability * performance * quality;
         }
 
         public async Task<double> ReadDoubleValueAsync(string variableName)
